@@ -1,0 +1,324 @@
+// The host's scenes: on each SceneManager.sceneLoaded it builds the scene of that name out of the
+// project's components, wired as their fields expect, as Unity would load it from the scene file.
+using TMPro;
+using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.Tilemaps;
+using UnityEngine.UI;
+using static Example.SceneBuilder;
+
+namespace Example
+{
+    public static class Scenes
+    {
+        public const string Menu = "Menu";
+        public const string SinglePlayerLevel = "SinglePlayerLevel";
+        public const string LevelEditor = "LevelEditor";
+        public const string CustomSingleLevel = "CustomSingleLevel";
+        public const string MultiplayerLevel = "level1";
+        public const string CustomMultiplayerLevel = "CustomMultiplayerLevel";
+
+        /// <summary>
+        /// Sets the build's scene list and builds each scene as it loads.
+        /// </summary>
+        public static void Install()
+        {
+            SceneManager.SetBuildSettings(Menu, SinglePlayerLevel, LevelEditor, CustomSingleLevel, MultiplayerLevel, CustomMultiplayerLevel);
+            SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            switch (scene.name)
+            {
+                case Menu:
+                    BuildMenu();
+                    break;
+                case SinglePlayerLevel:
+                    BuildSinglePlayerLevel();
+                    break;
+                case LevelEditor:
+                    BuildLevelEditor();
+                    break;
+                case CustomSingleLevel:
+                    BuildCustomSingleLevel();
+                    break;
+                case MultiplayerLevel:
+                    BuildMultiplayerLevel();
+                    break;
+                case CustomMultiplayerLevel:
+                    BuildCustomMultiplayerLevel();
+                    break;
+            }
+        }
+
+        private static void BuildMenu()
+        {
+            Add<Camera>(Obj("Main Camera")).gameObject.tag = "MainCamera";
+            Add<EventSystem>(Obj("EventSystem"));
+            Transform canvas = Obj("Canvas").transform;
+
+            GameObject menuPanel = Obj("MenuPanel", 0f, 0f, canvas);
+            GameObject skinsPanel = Obj("SkinsPanel", 0f, 0f, canvas);
+            GameObject mapPanel = Obj("MapPanel", 0f, 0f, canvas);
+            GameObject multiplayerPanel = Obj("MultiplayerPanel", 0f, 0f, canvas);
+
+            GameObject menu = Obj("MenuManager");
+            Add<MenuManager>(menu,
+                "MenuPanel", menuPanel,
+                "SkinsPanel", skinsPanel,
+                "MapPanel", mapPanel,
+                "MultiplayerPanel", multiplayerPanel);
+            Add<MenuCoinsCounter>(menu, "totalCoinsText", Text(menuPanel.transform, "CoinsText"));
+
+            foreach (string sceneName in new[] { SinglePlayerLevel, LevelEditor, CustomSingleLevel })
+            {
+                GameObject button = Obj(sceneName + "Button", 0f, 0f, mapPanel.transform);
+                LevelButtonLoader loader = Add<LevelButtonLoader>(button, "levelSceneName", sceneName);
+                Add<Button>(button).onClick.AddListener(loader.LoadLevel);
+            }
+
+            Add<SkinShopManager>(Obj("SkinShop", 0f, 0f, skinsPanel.transform),
+                "skinDatabase", Assets.Skins,
+                "skinsContentParent", Obj("Content", 0f, 0f, skinsPanel.transform).transform,
+                "skinItemPrefab", Assets.SkinItem,
+                "selectedSkinIcon", Add<Image>(Obj("SelectedSkinIcon", 0f, 0f, skinsPanel.transform)),
+                "totalCoinsText", Text(skinsPanel.transform, "ShopCoinsText"),
+                "statusText", Text(skinsPanel.transform, "ShopStatusText"));
+
+            GameObject playersPanel = Obj("PlayersPanel", 0f, 0f, multiplayerPanel.transform);
+            Add<MultiplayerMenuManager>(Obj("MultiplayerMenu"),
+                "lobbyCodeText", Text(multiplayerPanel.transform, "LobbyCodeText"),
+                "statusText", Text(multiplayerPanel.transform, "MultiplayerStatusText"),
+                "joinCodeInput", Add<TMP_InputField>(Obj("JoinCodeInput", 0f, 0f, multiplayerPanel.transform)),
+                "playerLimitText", Text(multiplayerPanel.transform, "PlayerLimitText"),
+                "playersPanel", playersPanel);
+
+            GameObject network = Obj("NetworkManager");
+            NetworkManager manager = Add<NetworkManager>(network);
+            manager.NetworkConfig.NetworkTransport = Add<UnityTransport>(network);
+            manager.NetworkConfig.PlayerPrefab = Assets.NetworkPlayer;
+        }
+
+        private static void BuildSinglePlayerLevel()
+        {
+            Transform canvas = Obj("Canvas").transform;
+            GameObject finishPanel = Obj("FinishPanel", 0f, 0f, canvas);
+            Ground("Ground", 0f, -0.5f, 40f, 1f);
+            Transform spawn = Obj("SpawnPoint", 0f, 0.5f).transform;
+
+            GameObject player = Obj("Player", 0f, 0.5f);
+            Box(player, 0.8f, 1f, false);
+            Add<Rigidbody2D>(player);
+            Add<PlayerMovement2D>(player,
+                "groundCheck", Obj("GroundCheck", 0f, -0.5f, player.transform).transform,
+                "groundLayer", GroundMask);
+            Add<PlayerWallAntiStick2D>(player);
+            Add<PlayerCoins>(player, "coinsText", Text(canvas, "CoinsText"));
+            Add<FallRespawn>(player, "spawnPoint", spawn);
+            Add<UniversalSkinApplier>(player, "skinDatabase", Assets.Skins, "skinParent", Obj("Skin", 0f, 0f, player.transform).transform);
+            Add<LocalPlayerSkinLoader>(player);
+            MainCamera(player.transform);
+
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject coin = Obj("Coin" + (i + 1), 3f + i, 1f);
+                Box(coin, 0.5f, 0.5f, true);
+                Add<CoinPickup>(coin);
+            }
+
+            GameObject enemy = Obj("Enemy", 8f, 0.5f);
+            Box(enemy, 1f, 1f, false);
+            Add<EnemyPatrol2D>(enemy,
+                "wallCheck", Obj("WallCheck", -0.6f, 0f, enemy.transform).transform,
+                "groundAheadCheck", Obj("GroundAheadCheck", -0.6f, -0.6f, enemy.transform).transform,
+                "groundLayer", GroundMask,
+                "player", player.transform,
+                "spawnPoint", spawn);
+            Add<Rigidbody2D>(enemy);
+
+            GameObject cannon = Obj("Cannon", -6f, 1f);
+            Box(cannon, 1f, 1f, false);
+            Add<Cannon2D>(cannon, "projectilePrefab", Assets.Projectile);
+
+            GameObject checkpoint = Obj("Checkpoint", 12f, 1f);
+            Box(checkpoint, 1f, 2f, true);
+            Add<SinglePlayerCheckpoint>(checkpoint,
+                "inactiveVisual", Obj("Inactive", 0f, 0f, checkpoint.transform),
+                "activeVisual", Obj("Active", 0f, 0f, checkpoint.transform));
+
+            GameObject spikes = Obj("Spikes", 0f, 0f, Add<Grid>(Obj("Grid")).transform);
+            Add<Tilemap>(spikes).SetTile(new Vector3Int(6, 0, 0), Assets.SpikeTile);
+            Add<BoxCollider2D>(spikes, "offset", new Vector2(6.5f, 0.5f), "isTrigger", true);
+            Add<SpikeTilemapRespawn>(spikes);
+
+            GameObject finish = Obj("Finish", 16f, 1f);
+            Box(finish, 1f, 2f, true);
+            Add<LevelFinish>(finish, "finishPanel", finishPanel, "coinsResultText", Text(finishPanel.transform, "FinishText"));
+
+            Add<PauseMenu>(Obj("PauseMenu"), "pausePanel", Obj("PausePanel", 0f, 0f, canvas), "finishPanel", finishPanel);
+        }
+
+        private static void BuildLevelEditor()
+        {
+            Grid grid = Add<Grid>(Obj("Grid"));
+            Transform placed = Obj("PlacedObjects").transform;
+            Transform canvas = Obj("Canvas").transform;
+            TextMeshProUGUI statusText = Text(canvas, "StatusText");
+            Add<EventSystem>(Obj("EventSystem"));
+
+            Camera camera = Add<Camera>(Obj("Main Camera"), "orthographic", true, "orthographicSize", 8f);
+            camera.gameObject.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+
+            GameObject editor = Obj("LevelEditor");
+            Add<LevelEditorManager>(editor,
+                "grid", grid,
+                "blockTilemap", Add<Tilemap>(Obj("Blocks", 0f, 0f, grid.transform)),
+                "spikeTilemap", Add<Tilemap>(Obj("Spikes", 0f, 0f, grid.transform)),
+                "blockTile", Assets.BlockTile,
+                "spikeTile", Assets.SpikeTile,
+                "coinEditorPrefab", Assets.Get("EditorCoin"),
+                "enemyEditorPrefab", Assets.Get("EditorEnemy"),
+                "cannonEditorPrefab", Assets.Get("EditorCannon"),
+                "spawnEditorPrefab", Assets.Get("EditorSpawn"),
+                "checkpointEditorPrefab", Assets.Get("EditorCheckpoint"),
+                "finishEditorPrefab", Assets.Get("EditorFinish"),
+                "placedObjectsParent", placed,
+                "editorCamera", camera,
+                "toolText", Text(canvas, "ToolText"),
+                "statusText", statusText);
+            Add<LevelEditorObjectLimitController>(editor, "placedObjectsParent", placed, "statusText", statusText);
+        }
+
+        private static void BuildCustomSingleLevel()
+        {
+            Transform canvas = Obj("Canvas").transform;
+            GameObject finishPanel = Obj("FinishPanel", 0f, 0f, canvas);
+            Transform grid = Add<Grid>(Obj("Grid")).transform;
+            GameObject spikes = Obj("Spikes", 0f, 0f, grid);
+
+            GameObject builder = Obj("LevelBuilder");
+            CustomLevelBuilder levelBuilder = Add<CustomLevelBuilder>(builder,
+                "blockTilemap", Add<Tilemap>(Obj("Blocks", 0f, 0f, grid)),
+                "spikeTilemap", Add<Tilemap>(spikes),
+                "blockTile", Assets.BlockTile,
+                "spikeTile", Assets.SpikeTile,
+                "singleCoinPrefab", Assets.Get("SingleCoin"),
+                "singleEnemyPrefab", Assets.Get("SingleEnemy"),
+                "singleCannonPrefab", Assets.Get("SingleCannon"),
+                "singleCheckpointPrefab", Assets.Get("SingleCheckpoint"),
+                "singleFinishPrefab", Assets.Get("SingleFinish"));
+            Add<CustomSingleSpikeRespawn>(spikes);
+
+            GameObject player = Obj("Player", 0f, 0.5f);
+            Box(player, 0.8f, 1f, false);
+            Add<Rigidbody2D>(player);
+            Add<PlayerMovement2D>(player,
+                "groundCheck", Obj("GroundCheck", 0f, -0.5f, player.transform).transform,
+                "groundLayer", GroundMask);
+            Add<PlayerCoins>(player, "coinsText", Text(canvas, "CoinsText"));
+            Add<CustomSingleRuntimeRespawn>(player);
+            MainCamera(player.transform);
+
+            Add<CustomSingleLevelRuntime>(Obj("LevelRuntime"),
+                "levelBuilder", levelBuilder,
+                "player", player.transform,
+                "finishPanel", finishPanel,
+                "finishText", Text(finishPanel.transform, "FinishText"));
+            Add<PauseMenu>(Obj("PauseMenu"), "pausePanel", Obj("PausePanel", 0f, 0f, canvas), "finishPanel", finishPanel);
+        }
+
+        private static void BuildMultiplayerLevel()
+        {
+            GameObject finishPanel = NetworkLevelCommon(new[]
+            {
+                Obj("SpawnPoint1", -1f, 0.5f).transform,
+                Obj("SpawnPoint2", 1f, 0.5f).transform
+            });
+            Ground("Ground", 0f, -0.5f, 40f, 1f);
+
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject coin = Obj("Coin" + (i + 1), 3f + i, 1f);
+                Box(coin, 0.5f, 0.5f, true);
+                Add<NetworkCoinPickup>(coin);
+            }
+
+            GameObject finish = Obj("Finish", 16f, 1f);
+            Box(finish, 1f, 2f, true);
+            Add<NetworkFinishArea>(finish);
+
+            GameObject checkpoint = Obj("Checkpoint", 12f, 1f);
+            Box(checkpoint, 1f, 2f, true);
+            Add<NetworkCheckpoint>(checkpoint,
+                "inactiveVisual", Obj("Inactive", 0f, 0f, checkpoint.transform),
+                "activeVisual", Obj("Active", 0f, 0f, checkpoint.transform));
+
+            GameObject spikes = Obj("Spikes", 0f, 0f, Add<Grid>(Obj("Grid")).transform);
+            Add<Tilemap>(spikes).SetTile(new Vector3Int(6, 0, 0), Assets.SpikeTile);
+            Add<BoxCollider2D>(spikes, "offset", new Vector2(6.5f, 0.5f), "isTrigger", true);
+            Add<NetworkObject>(spikes);
+            Add<NetworkSpikeTilemapRespawn>(spikes);
+
+            GameObject enemy = Obj("Enemy", 8f, 0.5f);
+            Box(enemy, 1f, 1f, false);
+            Add<NetworkEnemyPatrol2D>(enemy,
+                "wallCheck", Obj("WallCheck", -0.6f, 0f, enemy.transform).transform,
+                "groundAheadCheck", Obj("GroundAheadCheck", -0.6f, -0.6f, enemy.transform).transform,
+                "groundLayer", GroundMask);
+
+            GameObject cannon = Obj("Cannon", -6f, 1f);
+            Box(cannon, 1f, 1f, false);
+            Add<NetworkCannon2D>(cannon, "projectilePrefab", Assets.NetworkProjectile);
+        }
+
+        private static void BuildCustomMultiplayerLevel()
+        {
+            NetworkLevelCommon(new Transform[0]);
+            Transform grid = Add<Grid>(Obj("Grid")).transform;
+            GameObject spikes = Obj("Spikes", 0f, 0f, grid);
+
+            CustomLevelBuilder levelBuilder = Add<CustomLevelBuilder>(Obj("LevelBuilder"),
+                "blockTilemap", Add<Tilemap>(Obj("Blocks", 0f, 0f, grid)),
+                "spikeTilemap", Add<Tilemap>(spikes),
+                "blockTile", Assets.BlockTile,
+                "spikeTile", Assets.SpikeTile,
+                "networkCoinPrefab", Assets.Get("NetworkCoin"),
+                "networkEnemyPrefab", Assets.Get("NetworkEnemy"),
+                "networkCannonPrefab", Assets.Get("NetworkCannon"),
+                "networkCheckpointPrefab", Assets.Get("NetworkCheckpoint"),
+                "networkFinishPrefab", Assets.Get("NetworkFinish"));
+            Add<NetworkObject>(spikes);
+            Add<NetworkSpikeTilemapRespawn>(spikes);
+
+            GameObject runtime = Obj("LevelRuntime");
+            Add<NetworkObject>(runtime);
+            Add<CustomMultiplayerLevelRuntime>(runtime, "levelBuilder", levelBuilder);
+        }
+
+        /// <summary>
+        /// What both multiplayer levels hold: the game manager with its texts and finish panel, the
+        /// pause menu and the camera. Returns the finish panel.
+        /// </summary>
+        private static GameObject NetworkLevelCommon(Transform[] spawnPoints)
+        {
+            Transform canvas = Obj("Canvas").transform;
+            GameObject finishPanel = Obj("FinishPanel", 0f, 0f, canvas);
+
+            GameObject manager = Obj("GameManager");
+            Add<NetworkObject>(manager);
+            Add<NetworkLevelGameManager>(manager,
+                "spawnPoints", spawnPoints,
+                "coinsText", Text(canvas, "CoinsText"),
+                "finishPanel", finishPanel,
+                "finishCoinsText", Text(finishPanel.transform, "FinishText"));
+            Add<NetworkPauseMenu>(Obj("PauseMenu"), "pausePanel", Obj("PausePanel", 0f, 0f, canvas), "finishPanel", finishPanel);
+            MainCamera(null);
+            return finishPanel;
+        }
+    }
+}

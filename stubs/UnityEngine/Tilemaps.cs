@@ -1,0 +1,84 @@
+// Stand-in of Unity's Grid and Tilemaps: cells of size 1 from the grid's position, tiles kept per
+// cell, cellBounds over the cells that hold a tile.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Grid : Behaviour
+    {
+        public Vector3Int WorldToCell(Vector3 worldPosition)
+        {
+            Vector3 local = worldPosition - transform.position;
+            return new Vector3Int(Mathf.FloorToInt(local.x), Mathf.FloorToInt(local.y), 0);
+        }
+
+        public Vector3 GetCellCenterWorld(Vector3Int cell)
+        {
+            return transform.position + new Vector3(cell.x + 0.5f, cell.y + 0.5f, 0f);
+        }
+    }
+}
+
+namespace UnityEngine.Tilemaps
+{
+    public abstract class TileBase : ScriptableObject
+    {
+    }
+
+    public class Tile : TileBase
+    {
+        public Sprite sprite;
+    }
+
+    public class Tilemap : Behaviour
+    {
+        [System.NonSerialized] private Dictionary<Vector3Int, TileBase> tiles = new Dictionary<Vector3Int, TileBase>();
+
+        public BoundsInt cellBounds
+        {
+            get
+            {
+                if (tiles.Count == 0)
+                    return new BoundsInt(Vector3Int.zero, Vector3Int.zero);
+
+                Vector3Int min = new Vector3Int(tiles.Keys.Min(cell => cell.x), tiles.Keys.Min(cell => cell.y), tiles.Keys.Min(cell => cell.z));
+                Vector3Int max = new Vector3Int(tiles.Keys.Max(cell => cell.x), tiles.Keys.Max(cell => cell.y), tiles.Keys.Max(cell => cell.z));
+                return new BoundsInt(min, new Vector3Int(max.x - min.x + 1, max.y - min.y + 1, max.z - min.z + 1));
+            }
+        }
+
+        /// <summary>
+        /// A null tile clears the cell.
+        /// </summary>
+        public void SetTile(Vector3Int position, TileBase tile)
+        {
+            if (tile == null)
+                tiles.Remove(position);
+            else
+                tiles[position] = tile;
+        }
+
+        public TileBase GetTile(Vector3Int position)
+        {
+            return tiles.TryGetValue(position, out TileBase tile) ? tile : null;
+        }
+
+        public bool HasTile(Vector3Int position)
+        {
+            return tiles.ContainsKey(position);
+        }
+
+        public void ClearAllTiles()
+        {
+            tiles.Clear();
+        }
+
+        /// <summary>
+        /// The bounds already follow the set tiles, so there is nothing left to shrink.
+        /// </summary>
+        public void CompressBounds()
+        {
+        }
+    }
+}
