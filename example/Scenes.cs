@@ -133,8 +133,8 @@ namespace Example
             GameObject enemy = Obj("Enemy", 8f, 0.5f);
             Box(enemy, 1f, 1f, false);
             Add<EnemyPatrol2D>(enemy,
-                "wallCheck", Obj("WallCheck", -0.6f, 0f, enemy.transform).transform,
-                "groundAheadCheck", Obj("GroundAheadCheck", -0.6f, -0.6f, enemy.transform).transform,
+                "wallCheck", Obj("WallCheck", 0.6f, 0f, enemy.transform).transform,
+                "groundAheadCheck", Obj("GroundAheadCheck", 0.6f, -0.6f, enemy.transform).transform,
                 "groundLayer", GroundMask,
                 "player", player.transform,
                 "spawnPoint", spawn);
@@ -267,8 +267,8 @@ namespace Example
             GameObject enemy = Obj("Enemy", 8f, 0.5f);
             Box(enemy, 1f, 1f, false);
             Add<NetworkEnemyPatrol2D>(enemy,
-                "wallCheck", Obj("WallCheck", -0.6f, 0f, enemy.transform).transform,
-                "groundAheadCheck", Obj("GroundAheadCheck", -0.6f, -0.6f, enemy.transform).transform,
+                "wallCheck", Obj("WallCheck", 0.6f, 0f, enemy.transform).transform,
+                "groundAheadCheck", Obj("GroundAheadCheck", 0.6f, -0.6f, enemy.transform).transform,
                 "groundLayer", GroundMask);
 
             GameObject cannon = Obj("Cannon", -6f, 1f);
