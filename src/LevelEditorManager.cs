@@ -474,10 +474,13 @@ public class LevelEditorManager : MonoBehaviour
 
         CustomLevelPlacedObject[] objects = FindObjectsOfType<CustomLevelPlacedObject>();
 
-        // Destroy is deferred, so old objects exist until frame end; reloading creates new ones
-        // next to them for that frame.
+        // Destroy is deferred, so old objects exist until frame end; they leave the placed-objects
+        // parent first, so the limit controller does not count them with the ones a reload creates.
         foreach (var obj in objects)
+        {
+            obj.transform.SetParent(null);
             Destroy(obj.gameObject);
+        }
 
         SetStatus("Poziom wyczyszczony.");
     }
