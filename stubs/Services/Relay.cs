@@ -1,5 +1,6 @@
 // Stand-in of the Unity Relay service, in memory: allocations for a number of connections, a join
-// code for each, and joining by that code; an unknown code throws.
+// code for each, and joining by that code; an unknown code, or one whose connections are all
+// taken, throws.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -11,7 +12,8 @@ namespace Unity.Services.Relay.Models
     public class Allocation
     {
         public Guid AllocationId { get; internal set; }
-        public int MaxConnections { get; internal set; }
+        internal int MaxConnections;
+        internal int Joined;
     }
 
     public class JoinAllocation
@@ -58,6 +60,11 @@ namespace Unity.Services.Relay
         {
             if (joinCode == null || !joinCodes.TryGetValue(joinCode, out Guid allocationId))
                 return Task.FromException<JoinAllocation>(new RelayServiceException("Join code not found"));
+
+            if (allocations[allocationId].Joined >= allocations[allocationId].MaxConnections)
+                return Task.FromException<JoinAllocation>(new RelayServiceException("Allocation is full"));
+
+            allocations[allocationId].Joined++;
 
             return Task.FromResult(new JoinAllocation { AllocationId = allocationId });
         }
