@@ -64,11 +64,15 @@ namespace Game.Tests
             return Get<TMP_Text>(name).text;
         }
 
+        /// <summary>
+        /// A frame with the key down, then a frame with it up.
+        /// </summary>
         public static void Press(KeyCode key)
         {
             Input.SetKey(key, true);
             Engine.Step();
             Input.SetKey(key, false);
+            Engine.Step();
         }
 
         public static void Hold(KeyCode key, int frames)
