@@ -110,50 +110,17 @@ namespace Example
             Ground("Ground", 0f, -0.5f, 40f, 1f);
             Transform spawn = Obj("SpawnPoint", 0f, 0.5f).transform;
 
-            GameObject player = Obj("Player", 0f, 0.5f);
-            Box(player, 0.8f, 1f, false);
-            Add<Rigidbody2D>(player);
-            Add<PlayerMovement2D>(player,
-                "groundCheck", Obj("GroundCheck", 0f, -0.5f, player.transform).transform,
-                "groundLayer", GroundMask);
+            GameObject player = LocalPlayer(canvas);
             Add<PlayerWallAntiStick2D>(player);
-            Add<PlayerCoins>(player, "coinsText", Text(canvas, "CoinsText"));
             Add<FallRespawn>(player, "spawnPoint", spawn);
             Add<UniversalSkinApplier>(player, "skinDatabase", Assets.Skins, "skinParent", Obj("Skin", 0f, 0f, player.transform).transform);
             Add<LocalPlayerSkinLoader>(player);
-            MainCamera(player.transform);
 
-            for (int i = 0; i < 2; i++)
-            {
-                GameObject coin = Obj("Coin" + (i + 1), 3f + i, 1f);
-                Box(coin, 0.5f, 0.5f, true);
-                Add<CoinPickup>(coin);
-            }
-
-            GameObject enemy = Obj("Enemy", 8f, 0.5f);
-            Box(enemy, 1f, 1f, false);
-            Add<EnemyPatrol2D>(enemy,
-                "wallCheck", Obj("WallCheck", 0.6f, 0f, enemy.transform).transform,
-                "groundAheadCheck", Obj("GroundAheadCheck", 0.6f, -0.6f, enemy.transform).transform,
-                "groundLayer", GroundMask,
-                "player", player.transform,
-                "spawnPoint", spawn);
-            Add<Rigidbody2D>(enemy);
-
-            GameObject cannon = Obj("Cannon", -6f, 1f);
-            Box(cannon, 1f, 1f, false);
-            Add<Cannon2D>(cannon, "projectilePrefab", Assets.Projectile);
-
-            GameObject checkpoint = Obj("Checkpoint", 12f, 1f);
-            Box(checkpoint, 1f, 2f, true);
-            Add<SinglePlayerCheckpoint>(checkpoint,
-                "inactiveVisual", Obj("Inactive", 0f, 0f, checkpoint.transform),
-                "activeVisual", Obj("Active", 0f, 0f, checkpoint.transform));
-
-            GameObject spikes = Obj("Spikes", 0f, 0f, Add<Grid>(Obj("Grid")).transform);
-            Add<Tilemap>(spikes).SetTile(new Vector3Int(6, 0, 0), Assets.SpikeTile);
-            Add<BoxCollider2D>(spikes, "offset", new Vector2(6.5f, 0.5f), "isTrigger", true);
-            Add<SpikeTilemapRespawn>(spikes);
+            Coins<CoinPickup>();
+            Enemy<EnemyPatrol2D>("player", player.transform, "spawnPoint", spawn);
+            Add<Cannon2D>(Cannon(), "projectilePrefab", Assets.Projectile);
+            Checkpoint<SinglePlayerCheckpoint>();
+            Add<SpikeTilemapRespawn>(Spikes());
 
             GameObject finish = Obj("Finish", 16f, 1f);
             Box(finish, 1f, 2f, true);
@@ -214,15 +181,8 @@ namespace Example
                 "singleFinishPrefab", Assets.Get("SingleFinish"));
             Add<CustomSingleSpikeRespawn>(spikes);
 
-            GameObject player = Obj("Player", 0f, 0.5f);
-            Box(player, 0.8f, 1f, false);
-            Add<Rigidbody2D>(player);
-            Add<PlayerMovement2D>(player,
-                "groundCheck", Obj("GroundCheck", 0f, -0.5f, player.transform).transform,
-                "groundLayer", GroundMask);
-            Add<PlayerCoins>(player, "coinsText", Text(canvas, "CoinsText"));
+            GameObject player = LocalPlayer(canvas);
             Add<CustomSingleRuntimeRespawn>(player);
-            MainCamera(player.transform);
 
             Add<CustomSingleLevelRuntime>(Obj("LevelRuntime"),
                 "levelBuilder", levelBuilder,
@@ -241,39 +201,18 @@ namespace Example
             });
             Ground("Ground", 0f, -0.5f, 40f, 1f);
 
-            for (int i = 0; i < 2; i++)
-            {
-                GameObject coin = Obj("Coin" + (i + 1), 3f + i, 1f);
-                Box(coin, 0.5f, 0.5f, true);
-                Add<NetworkCoinPickup>(coin);
-            }
+            Coins<NetworkCoinPickup>();
 
             GameObject finish = Obj("Finish", 16f, 1f);
             Box(finish, 1f, 2f, true);
             Add<NetworkFinishArea>(finish);
 
-            GameObject checkpoint = Obj("Checkpoint", 12f, 1f);
-            Box(checkpoint, 1f, 2f, true);
-            Add<NetworkCheckpoint>(checkpoint,
-                "inactiveVisual", Obj("Inactive", 0f, 0f, checkpoint.transform),
-                "activeVisual", Obj("Active", 0f, 0f, checkpoint.transform));
-
-            GameObject spikes = Obj("Spikes", 0f, 0f, Add<Grid>(Obj("Grid")).transform);
-            Add<Tilemap>(spikes).SetTile(new Vector3Int(6, 0, 0), Assets.SpikeTile);
-            Add<BoxCollider2D>(spikes, "offset", new Vector2(6.5f, 0.5f), "isTrigger", true);
+            Checkpoint<NetworkCheckpoint>();
+            GameObject spikes = Spikes();
             Add<NetworkObject>(spikes);
             Add<NetworkSpikeTilemapRespawn>(spikes);
-
-            GameObject enemy = Obj("Enemy", 8f, 0.5f);
-            Box(enemy, 1f, 1f, false);
-            Add<NetworkEnemyPatrol2D>(enemy,
-                "wallCheck", Obj("WallCheck", 0.6f, 0f, enemy.transform).transform,
-                "groundAheadCheck", Obj("GroundAheadCheck", 0.6f, -0.6f, enemy.transform).transform,
-                "groundLayer", GroundMask);
-
-            GameObject cannon = Obj("Cannon", -6f, 1f);
-            Box(cannon, 1f, 1f, false);
-            Add<NetworkCannon2D>(cannon, "projectilePrefab", Assets.NetworkProjectile);
+            Enemy<NetworkEnemyPatrol2D>();
+            Add<NetworkCannon2D>(Cannon(), "projectilePrefab", Assets.NetworkProjectile);
         }
 
         private static void BuildCustomMultiplayerLevel()
@@ -319,6 +258,75 @@ namespace Example
             Add<NetworkPauseMenu>(Obj("PauseMenu"), "pausePanel", Obj("PausePanel", 0f, 0f, canvas), "finishPanel", finishPanel);
             MainCamera(null);
             return finishPanel;
+        }
+
+        /// <summary>
+        /// The single-player body: moved by the arrows, counting its coins on screen, followed by
+        /// the camera.
+        /// </summary>
+        private static GameObject LocalPlayer(Transform canvas)
+        {
+            GameObject player = Obj("Player", 0f, 0.5f);
+            Box(player, 0.8f, 1f, false);
+            Add<Rigidbody2D>(player);
+            Add<PlayerMovement2D>(player,
+                "groundCheck", Obj("GroundCheck", 0f, -0.5f, player.transform).transform,
+                "groundLayer", GroundMask);
+            Add<PlayerCoins>(player, "coinsText", Text(canvas, "CoinsText"));
+            MainCamera(player.transform);
+            return player;
+        }
+
+        private static void Coins<T>() where T : Component
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject coin = Obj("Coin" + (i + 1), 3f + i, 1f);
+                Box(coin, 0.5f, 0.5f, true);
+                Add<T>(coin);
+            }
+        }
+
+        /// <summary>
+        /// An enemy with its patrol, whose wall and ground probes stand ahead of it.
+        /// </summary>
+        private static void Enemy<T>(params object[] fields) where T : Component
+        {
+            GameObject enemy = Obj("Enemy", 8f, 0.5f);
+            Box(enemy, 1f, 1f, false);
+            Add<Rigidbody2D>(enemy);
+            Add<T>(enemy, fields);
+            Add<T>(enemy,
+                "wallCheck", Obj("WallCheck", 0.6f, 0f, enemy.transform).transform,
+                "groundAheadCheck", Obj("GroundAheadCheck", 0.6f, -0.6f, enemy.transform).transform,
+                "groundLayer", GroundMask);
+        }
+
+        private static GameObject Cannon()
+        {
+            GameObject cannon = Obj("Cannon", -6f, 1f);
+            Box(cannon, 1f, 1f, false);
+            return cannon;
+        }
+
+        private static void Checkpoint<T>() where T : Component
+        {
+            GameObject checkpoint = Obj("Checkpoint", 12f, 1f);
+            Box(checkpoint, 1f, 2f, true);
+            Add<T>(checkpoint,
+                "inactiveVisual", Obj("Inactive", 0f, 0f, checkpoint.transform),
+                "activeVisual", Obj("Active", 0f, 0f, checkpoint.transform));
+        }
+
+        /// <summary>
+        /// A spike tilemap with one spike in cell (6, 0) and a trigger over it.
+        /// </summary>
+        private static GameObject Spikes()
+        {
+            GameObject spikes = Obj("Spikes", 0f, 0f, Add<Grid>(Obj("Grid")).transform);
+            Add<Tilemap>(spikes).SetTile(new Vector3Int(6, 0, 0), Assets.SpikeTile);
+            Add<BoxCollider2D>(spikes, "offset", new Vector2(6.5f, 0.5f), "isTrigger", true);
+            return spikes;
         }
     }
 }

@@ -410,7 +410,13 @@ namespace UnityEngine
                 return;
             }
 
-            if (target is Component component && !(target is Transform))
+            if (target is Transform)
+            {
+                Debug.LogError("Can't destroy Transform component of '" + target.name + "'.");
+                return;
+            }
+
+            if (target is Component component)
             {
                 List<Component> single = new List<Component> { component };
                 Unity.Netcode.NetworkObject.OnDestroying(single);

@@ -74,6 +74,7 @@ namespace Game.Tests
             Assert.Equal(3, lobby.MaxPlayers);
             Assert.Equal("level1", lobby.Data["selectedLevel"].Value);
             Assert.Equal("3", lobby.Data["maxPlayers"].Value);
+            Assert.True(Unity.Services.Authentication.AuthenticationService.Instance.IsSignedIn);
             Assert.True(Network.IsHost && Network.IsServer && Network.IsListening);
             Assert.True(Network.ConnectedClientsList[0].PlayerObject.IsPlayerObject);
 
