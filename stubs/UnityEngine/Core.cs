@@ -7,26 +7,18 @@ namespace UnityEngine
     public static class Time
     {
         public static float timeScale = 1f;
-        public static float fixedDeltaTime = Engine.FrameLength;
-
         public static float deltaTime => Engine.FrameLength * timeScale;
         public static float unscaledDeltaTime => Engine.FrameLength;
-        public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static int frameCount { get; private set; }
 
         internal static void BeginFrame()
         {
             frameCount++;
-            time += deltaTime;
-            unscaledTime += unscaledDeltaTime;
         }
 
         internal static void Reset()
         {
             timeScale = 1f;
-            time = 0f;
-            unscaledTime = 0f;
             frameCount = 0;
         }
     }
@@ -64,14 +56,10 @@ namespace UnityEngine
         public static int Abs(int value) => Math.Abs(value);
         public static float Max(float first, float second) => Math.Max(first, second);
         public static int Max(int first, int second) => Math.Max(first, second);
-        public static float Min(float first, float second) => Math.Min(first, second);
-        public static int Min(int first, int second) => Math.Min(first, second);
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Sqrt(float value) => (float)Math.Sqrt(value);
-        public static float Lerp(float from, float to, float t) => from + (to - from) * Clamp01(t);
         public static int FloorToInt(float value) => (int)Math.Floor(value);
     }
 
@@ -93,7 +81,6 @@ namespace UnityEngine
         public static Color red => new Color(1f, 0f, 0f);
         public static Color green => new Color(0f, 1f, 0f);
         public static Color yellow => new Color(1f, 0.92f, 0.016f);
-        public static Color white => new Color(1f, 1f, 1f);
     }
 
     public static class Gizmos

@@ -108,7 +108,7 @@ namespace UnityEngine
             {
                 foreach (Camera camera in FindObjectsOfType<Camera>())
                 {
-                    if (camera.enabled && camera.CompareTag("MainCamera"))
+                    if (camera.enabled && camera.gameObject.tag == "MainCamera")
                         return camera;
                 }
 
@@ -151,7 +151,6 @@ namespace UnityEngine.InputSystem
         public KeyControl leftArrowKey { get; } = new KeyControl(KeyCode.LeftArrow);
         public KeyControl rightArrowKey { get; } = new KeyControl(KeyCode.RightArrow);
         public KeyControl upArrowKey { get; } = new KeyControl(KeyCode.UpArrow);
-        public KeyControl downArrowKey { get; } = new KeyControl(KeyCode.DownArrow);
         public KeyControl escapeKey { get; } = new KeyControl(KeyCode.Escape);
     }
 }

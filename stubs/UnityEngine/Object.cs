@@ -139,11 +139,6 @@ namespace UnityEngine
             return Engine.FindComponents<T>(false);
         }
 
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
-        }
-
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
             T[] found = Engine.FindComponents<T>(findObjectsInactive == FindObjectsInactive.Include);
@@ -186,8 +181,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; private set; }
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => activeState;
 
@@ -339,11 +332,6 @@ namespace UnityEngine
                     Engine.Invoke(behaviour, methodName, value);
             }
         }
-
-        public bool CompareTag(string otherTag)
-        {
-            return tag == otherTag;
-        }
     }
 
     public class Component : Object
@@ -364,11 +352,7 @@ namespace UnityEngine
             set { owner.name = value; }
         }
 
-        public string tag => owner.tag;
-
         public T GetComponent<T>() => owner.GetComponent<T>();
-
-        public Component GetComponent(Type type) => owner.GetComponent(type);
 
         public T[] GetComponents<T>() => owner.GetComponents<T>();
 
@@ -381,8 +365,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
 
         public void SendMessage(string methodName, object value = null) => owner.SendMessage(methodName, value);
-
-        public bool CompareTag(string otherTag) => owner.CompareTag(otherTag);
     }
 
     public class Behaviour : Component
@@ -407,7 +389,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => enabledState && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -427,15 +408,6 @@ namespace UnityEngine
                 routine.finished = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     public class ScriptableObject : Object
@@ -494,13 +466,6 @@ namespace UnityEngine
         {
             if (original == null)
                 throw new ArgumentException("The Object you want to instantiate is null.");
-
-            if (original is ScriptableObject)
-            {
-                T copy = (T)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>());
-                return copy;
-            }
 
             GameObject sourceRoot = original as GameObject ?? ((Component)(Object)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();

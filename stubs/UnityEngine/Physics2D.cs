@@ -51,7 +51,7 @@ namespace UnityEngine
 
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1f, 1f);
         public Vector2 offset;
 
         public override Bounds bounds => new Bounds(transform.position + (Vector3)offset, size);
@@ -64,15 +64,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
 
-        public static int GetMask(params int[] layers)
-        {
-            int mask = 0;
-
-            foreach (int layer in layers)
-                mask |= 1 << layer;
-
-            return mask;
-        }
     }
 
     /// <summary>

@@ -28,7 +28,6 @@ namespace UnityEngine.Tilemaps
 
     public class Tile : TileBase
     {
-        public Sprite sprite;
     }
 
     public class Tilemap : Behaviour
@@ -57,11 +56,6 @@ namespace UnityEngine.Tilemaps
                 tiles.Remove(position);
             else
                 tiles[position] = tile;
-        }
-
-        public TileBase GetTile(Vector3Int position)
-        {
-            return tiles.TryGetValue(position, out TileBase tile) ? tile : null;
         }
 
         public bool HasTile(Vector3Int position)
