@@ -12,7 +12,8 @@ namespace UnityEngine
     public static class Engine
     {
         /// <summary>
-        /// The length of one frame in unscaled seconds; every frame also runs one FixedUpdate.
+        /// The length of one frame in unscaled seconds; a frame runs one FixedUpdate unless the
+        /// time scale is 0.
         /// </summary>
         public const float FrameLength = 0.02f;
 

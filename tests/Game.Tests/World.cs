@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Example;
 using TMPro;
 using UnityEngine;
@@ -90,19 +89,6 @@ namespace Game.Tests
         public static void Collide(GameObject target, GameObject other)
         {
             target.SendMessage("OnCollisionEnter2D", new Collision2D(other.GetComponent<Collider2D>()));
-        }
-
-        public static T Field<T>(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-
-            throw new MissingFieldException(name);
         }
 
         /// <summary>
