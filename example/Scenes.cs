@@ -165,20 +165,7 @@ namespace Example
         {
             Transform canvas = Obj("Canvas").transform;
             GameObject finishPanel = Obj("FinishPanel", 0f, 0f, canvas);
-            Transform grid = Add<Grid>(Obj("Grid")).transform;
-            GameObject spikes = Obj("Spikes", 0f, 0f, grid);
-
-            GameObject builder = Obj("LevelBuilder");
-            CustomLevelBuilder levelBuilder = Add<CustomLevelBuilder>(builder,
-                "blockTilemap", Add<Tilemap>(Obj("Blocks", 0f, 0f, grid)),
-                "spikeTilemap", Add<Tilemap>(spikes),
-                "blockTile", Assets.BlockTile,
-                "spikeTile", Assets.SpikeTile,
-                "singleCoinPrefab", Assets.Get("SingleCoin"),
-                "singleEnemyPrefab", Assets.Get("SingleEnemy"),
-                "singleCannonPrefab", Assets.Get("SingleCannon"),
-                "singleCheckpointPrefab", Assets.Get("SingleCheckpoint"),
-                "singleFinishPrefab", Assets.Get("SingleFinish"));
+            CustomLevelBuilder levelBuilder = LevelBuilder("Single", out GameObject spikes);
             Add<CustomSingleSpikeRespawn>(spikes);
 
             GameObject player = LocalPlayer(canvas);
@@ -218,25 +205,34 @@ namespace Example
         private static void BuildCustomMultiplayerLevel()
         {
             NetworkLevelCommon(new Transform[0]);
-            Transform grid = Add<Grid>(Obj("Grid")).transform;
-            GameObject spikes = Obj("Spikes", 0f, 0f, grid);
-
-            CustomLevelBuilder levelBuilder = Add<CustomLevelBuilder>(Obj("LevelBuilder"),
-                "blockTilemap", Add<Tilemap>(Obj("Blocks", 0f, 0f, grid)),
-                "spikeTilemap", Add<Tilemap>(spikes),
-                "blockTile", Assets.BlockTile,
-                "spikeTile", Assets.SpikeTile,
-                "networkCoinPrefab", Assets.Get("NetworkCoin"),
-                "networkEnemyPrefab", Assets.Get("NetworkEnemy"),
-                "networkCannonPrefab", Assets.Get("NetworkCannon"),
-                "networkCheckpointPrefab", Assets.Get("NetworkCheckpoint"),
-                "networkFinishPrefab", Assets.Get("NetworkFinish"));
+            CustomLevelBuilder levelBuilder = LevelBuilder("Network", out GameObject spikes);
             Add<NetworkObject>(spikes);
             Add<NetworkSpikeTilemapRespawn>(spikes);
 
             GameObject runtime = Obj("LevelRuntime");
             Add<NetworkObject>(runtime);
             Add<CustomMultiplayerLevelRuntime>(runtime, "levelBuilder", levelBuilder);
+        }
+
+        /// <summary>
+        /// A custom level's builder with its block and spike tilemaps and the "Single" or "Network"
+        /// prefabs of the placed kinds.
+        /// </summary>
+        private static CustomLevelBuilder LevelBuilder(string prefabs, out GameObject spikes)
+        {
+            Transform grid = Add<Grid>(Obj("Grid")).transform;
+            spikes = Obj("Spikes", 0f, 0f, grid);
+
+            CustomLevelBuilder builder = Add<CustomLevelBuilder>(Obj("LevelBuilder"),
+                "blockTilemap", Add<Tilemap>(Obj("Blocks", 0f, 0f, grid)),
+                "spikeTilemap", Add<Tilemap>(spikes),
+                "blockTile", Assets.BlockTile,
+                "spikeTile", Assets.SpikeTile);
+
+            foreach (string kind in new[] { "Coin", "Enemy", "Cannon", "Checkpoint", "Finish" })
+                Set(builder, prefabs.ToLowerInvariant() + kind + "Prefab", Assets.Get(prefabs + kind));
+
+            return builder;
         }
 
         /// <summary>
