@@ -7,71 +7,49 @@ namespace UnityEngine
 {
     public class Transform : Component
     {
-        private Vector3 localPositionValue;
-        private Quaternion localRotationValue = Quaternion.identity;
-        private Vector3 localScaleValue = Vector3.one;
-
         [System.NonSerialized] private Transform parentTransform;
         [System.NonSerialized] internal readonly List<Transform> children = new List<Transform>();
 
-        public Vector3 localPosition
-        {
-            get { return localPositionValue; }
-            set { localPositionValue = value; }
-        }
+        public Vector3 localPosition { get; set; }
+
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+
+        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Vector3 position
         {
             get
             {
                 if (parentTransform == null)
-                    return localPositionValue;
+                    return localPosition;
 
-                Vector3 scale = parentTransform.lossyScale;
-                Vector3 local = localPositionValue;
-                return parentTransform.position + new Vector3(local.x * scale.x, local.y * scale.y, local.z * scale.z);
+                return parentTransform.position + Vector3.Scale(localPosition, parentTransform.lossyScale);
             }
             set
             {
                 if (parentTransform == null)
                 {
-                    localPositionValue = value;
+                    localPosition = value;
                     return;
                 }
 
                 Vector3 scale = parentTransform.lossyScale;
                 Vector3 offset = value - parentTransform.position;
-                localPositionValue = new Vector3(Divide(offset.x, scale.x), Divide(offset.y, scale.y), Divide(offset.z, scale.z));
+                localPosition = new Vector3(Divide(offset.x, scale.x), Divide(offset.y, scale.y), Divide(offset.z, scale.z));
             }
-        }
-
-        public Quaternion localRotation
-        {
-            get { return localRotationValue; }
-            set { localRotationValue = value; }
         }
 
         public Quaternion rotation
         {
-            get { return localRotationValue; }
-            set { localRotationValue = value; }
-        }
-
-        public Vector3 localScale
-        {
-            get { return localScaleValue; }
-            set { localScaleValue = value; }
+            get { return localRotation; }
+            set { localRotation = value; }
         }
 
         public Vector3 lossyScale
         {
             get
             {
-                if (parentTransform == null)
-                    return localScaleValue;
-
-                Vector3 scale = parentTransform.lossyScale;
-                return new Vector3(localScaleValue.x * scale.x, localScaleValue.y * scale.y, localScaleValue.z * scale.z);
+                return parentTransform == null ? localScale : Vector3.Scale(localScale, parentTransform.lossyScale);
             }
         }
 
