@@ -23,7 +23,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
         private static readonly List<Component> deferredAwake = new List<Component>();
-        private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
         private static int deferDepth;
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace UnityEngine
 
         private static MethodInfo FindMethod(Type type, string methodName, bool withArgument)
         {
-            string key = type.FullName + "." + methodName + withArgument;
+            (Type, string, bool) key = (type, methodName, withArgument);
 
             if (methods.TryGetValue(key, out MethodInfo cached))
                 return cached;
