@@ -376,10 +376,13 @@ public class LevelEditorManager : MonoBehaviour
                 toDestroy.Add(obj.gameObject);
         }
 
-        // Destroy takes effect at frame end, so the removed objects still exist for the rest of
-        // this frame.
+        // Destroy takes effect at frame end; the removed objects leave the placed-objects parent
+        // first, so the limit controller does not count them with the one placed in their cell.
         foreach (var obj in toDestroy)
+        {
+            obj.transform.SetParent(null);
             Destroy(obj);
+        }
     }
 
     private void RemoveObjectsOfType(CustomPlacedObjectType type)

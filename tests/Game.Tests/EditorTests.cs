@@ -126,6 +126,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ReplacingACoinAtTheLimitKeepsTwoWithoutAMessage()
+        {
+            StartEditor();
+            Place(KeyCode.Alpha3, 0.5f, 1.5f);
+            Place(KeyCode.Alpha3, 1.5f, 1.5f);
+            Click(0, 0.5f, 1.5f);
+            Assert.Equal(new[] { 0.5f, 1.5f }, Placed(CustomPlacedObjectType.Coin).Select(coin => coin.transform.position.x).OrderBy(x => x));
+            Assert.DoesNotContain("Limit", Text("StatusText"));
+        }
+
+        [Fact]
         public void Job12_SaveWarnsWithoutSpawnOrFinishLoadBringsItBackAndClearEmpties()
         {
             Start(Scenes.LevelEditor);
