@@ -84,7 +84,17 @@ public static class CustomLevelStorage
             return CreateDefaultLevel();
         }
 
-        CustomLevelData data = JsonUtility.FromJson<CustomLevelData>(json);
+        CustomLevelData data;
+
+        try
+        {
+            data = JsonUtility.FromJson<CustomLevelData>(json);
+        }
+        catch (System.ArgumentException)
+        {
+            // JsonUtility throws on text that is not JSON.
+            return CreateDefaultLevel();
+        }
 
         if (data == null)
         {

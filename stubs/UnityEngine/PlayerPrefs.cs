@@ -89,7 +89,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Text that does not parse as a T gives null.
+        /// Text that does not parse as a T throws ArgumentException, as Unity's does.
         /// </summary>
         public static T FromJson<T>(string json)
         {
@@ -97,9 +97,9 @@ namespace UnityEngine
             {
                 return JsonSerializer.Deserialize<T>(json, Options);
             }
-            catch (JsonException)
+            catch (JsonException exception)
             {
-                return default;
+                throw new ArgumentException("JSON parse error: " + exception.Message, exception);
             }
         }
     }
