@@ -100,7 +100,11 @@ public class NetworkLevelGameManager : NetworkBehaviour
 
             if (respawn != null)
             {
-                respawn.RespawnTo(GetSpawnPosition(client.ClientId));
+                // Player objects outlive a level reload, so the new spawn also clears last run's
+                // checkpoint.
+                Vector3 spawnPosition = GetSpawnPosition(client.ClientId);
+                respawn.SetInitialSpawn(spawnPosition);
+                respawn.RespawnTo(spawnPosition);
             }
         }
     }

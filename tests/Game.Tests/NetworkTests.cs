@@ -152,6 +152,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARestartSendsPlayersBackToTheSpawnNotToLastRunsCheckpoint()
+        {
+            Play(Scenes.MultiplayerLevel);
+            Trigger(Named("Checkpoint"), Player);
+            Game.RestartLevel();
+            Engine.Step(4);
+            Trigger(Named("Spikes"), Player);
+            Assert.Equal(Spawn, Player.transform.position);
+        }
+
+        [Fact]
         public void Job23_EscapeOpensAndClosesThePauseRestartReloadsAndMenuLeaves()
         {
             Play(Scenes.MultiplayerLevel);
