@@ -159,9 +159,9 @@ namespace Example
                     Box(prefab, 1f, 1f, false);
 
                     if (network)
-                        Add<NetworkEnemyPatrol2D>(prefab);
+                        Patrol<NetworkEnemyPatrol2D>(prefab);
                     else
-                        Add<CustomSingleEnemyPatrol2D>(prefab);
+                        Patrol<CustomSingleEnemyPatrol2D>(prefab);
                     break;
 
                 case "Cannon":

@@ -71,6 +71,19 @@ namespace Example
             return ground;
         }
 
+        /// <summary>
+        /// An enemy's patrol with its fields, whose wall and ground probes stand ahead of it and
+        /// look for the ground layer.
+        /// </summary>
+        public static T Patrol<T>(GameObject enemy, params object[] fields) where T : Component
+        {
+            Add<T>(enemy, fields);
+            return Add<T>(enemy,
+                "wallCheck", Obj("WallCheck", 0.6f, 0f, enemy.transform).transform,
+                "groundAheadCheck", Obj("GroundAheadCheck", 0.6f, -0.6f, enemy.transform).transform,
+                "groundLayer", GroundMask);
+        }
+
         public static Camera MainCamera(Transform target)
         {
             GameObject cameraObject = Obj("Main Camera");

@@ -113,8 +113,6 @@ namespace Example
             GameObject player = LocalPlayer(canvas);
             Add<PlayerWallAntiStick2D>(player);
             Add<FallRespawn>(player, "spawnPoint", spawn);
-            Add<UniversalSkinApplier>(player, "skinDatabase", Assets.Skins, "skinParent", Obj("Skin", 0f, 0f, player.transform).transform);
-            Add<LocalPlayerSkinLoader>(player);
 
             Coins<CoinPickup>();
             Enemy<EnemyPatrol2D>("player", player.transform, "spawnPoint", spawn);
@@ -215,16 +213,19 @@ namespace Example
         }
 
         /// <summary>
-        /// A custom level's builder with its block and spike tilemaps and the "Single" or "Network"
-        /// prefabs of the placed kinds.
+        /// A custom level's builder with its block tilemap (ground, with a tilemap collider), its
+        /// spike tilemap and the "Single" or "Network" prefabs of the placed kinds.
         /// </summary>
         private static CustomLevelBuilder LevelBuilder(string prefabs, out GameObject spikes)
         {
             Transform grid = Add<Grid>(Obj("Grid")).transform;
             spikes = Obj("Spikes", 0f, 0f, grid);
+            GameObject blocks = Obj("Blocks", 0f, 0f, grid);
+            blocks.layer = GroundLayer;
+            Add<TilemapCollider2D>(blocks);
 
             CustomLevelBuilder builder = Add<CustomLevelBuilder>(Obj("LevelBuilder"),
-                "blockTilemap", Add<Tilemap>(Obj("Blocks", 0f, 0f, grid)),
+                "blockTilemap", Add<Tilemap>(blocks),
                 "spikeTilemap", Add<Tilemap>(spikes),
                 "blockTile", Assets.BlockTile,
                 "spikeTile", Assets.SpikeTile);
@@ -257,8 +258,8 @@ namespace Example
         }
 
         /// <summary>
-        /// The single-player body: moved by the arrows, counting its coins on screen, followed by
-        /// the camera.
+        /// The single-player body: moved by the arrows, counting its coins on screen, wearing the
+        /// chosen skin, followed by the camera.
         /// </summary>
         private static GameObject LocalPlayer(Transform canvas)
         {
@@ -269,6 +270,8 @@ namespace Example
                 "groundCheck", Obj("GroundCheck", 0f, -0.5f, player.transform).transform,
                 "groundLayer", GroundMask);
             Add<PlayerCoins>(player, "coinsText", Text(canvas, "CoinsText"));
+            Add<UniversalSkinApplier>(player, "skinDatabase", Assets.Skins, "skinParent", Obj("Skin", 0f, 0f, player.transform).transform);
+            Add<LocalPlayerSkinLoader>(player);
             MainCamera(player.transform);
             return player;
         }
@@ -283,19 +286,12 @@ namespace Example
             }
         }
 
-        /// <summary>
-        /// An enemy with its patrol, whose wall and ground probes stand ahead of it.
-        /// </summary>
         private static void Enemy<T>(params object[] fields) where T : Component
         {
             GameObject enemy = Obj("Enemy", 8f, 0.5f);
             Box(enemy, 1f, 1f, false);
             Add<Rigidbody2D>(enemy);
-            Add<T>(enemy, fields);
-            Add<T>(enemy,
-                "wallCheck", Obj("WallCheck", 0.6f, 0f, enemy.transform).transform,
-                "groundAheadCheck", Obj("GroundAheadCheck", 0.6f, -0.6f, enemy.transform).transform,
-                "groundLayer", GroundMask);
+            Patrol<T>(enemy, fields);
         }
 
         private static GameObject Cannon()

@@ -1,5 +1,6 @@
 // Stand-in of Unity's 2D physics, plain: bodies hold their velocity and move nothing by themselves,
-// colliders have bounds, OverlapCircle tests those bounds, and contacts are delivered by the host
+// colliders have bounds, OverlapCircle tests those bounds (a tilemap's collider, each of its
+// tiles), and contacts are delivered by the host
 // with SendMessage and a Collision2D made from the other collider.
 using System;
 
@@ -46,6 +47,14 @@ namespace UnityEngine
 
         public abstract Bounds bounds { get; }
 
+        /// <summary>
+        /// Whether a circle touches this collider; a plain collider is its bounds.
+        /// </summary>
+        internal virtual bool OverlapsCircle(Vector2 point, float radius)
+        {
+            return Physics2D.BoxTouchesCircle(bounds, point, radius);
+        }
+
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
     }
 
@@ -86,7 +95,7 @@ namespace UnityEngine
     public static class Physics2D
     {
         /// <summary>
-        /// The first active collider, on a layer in the mask, whose bounds the circle touches.
+        /// The first active collider, on a layer in the mask, that the circle touches.
         /// </summary>
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask)
         {
@@ -95,15 +104,18 @@ namespace UnityEngine
                 if (!collider.enabled || (layerMask & (1 << collider.gameObject.layer)) == 0)
                     continue;
 
-                Bounds bounds = collider.bounds;
-                float dx = Math.Max(bounds.min.x - point.x, Math.Max(0f, point.x - bounds.max.x));
-                float dy = Math.Max(bounds.min.y - point.y, Math.Max(0f, point.y - bounds.max.y));
-
-                if (dx * dx + dy * dy <= radius * radius)
+                if (collider.OverlapsCircle(point, radius))
                     return collider;
             }
 
             return null;
+        }
+
+        internal static bool BoxTouchesCircle(Bounds bounds, Vector2 point, float radius)
+        {
+            float dx = Math.Max(bounds.min.x - point.x, Math.Max(0f, point.x - bounds.max.x));
+            float dy = Math.Max(bounds.min.y - point.y, Math.Max(0f, point.y - bounds.max.y));
+            return dx * dx + dy * dy <= radius * radius;
         }
     }
 }

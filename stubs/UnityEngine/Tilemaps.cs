@@ -1,5 +1,6 @@
 // Stand-in of Unity's Grid and Tilemaps: cells of size 1 from the grid's position, tiles kept per
-// cell, cellBounds over the cells that hold a tile.
+// cell, cellBounds over the cells that hold a tile, and a TilemapCollider2D whose boxes are the
+// cells of its tilemap's tiles.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -73,6 +74,43 @@ namespace UnityEngine.Tilemaps
         /// </summary>
         public void CompressBounds()
         {
+        }
+    }
+
+    /// <summary>
+    /// A collider over the tiles of the Tilemap on its object: each tile is a box of its cell, so a
+    /// gap between tiles is not touched.
+    /// </summary>
+    public class TilemapCollider2D : Collider2D
+    {
+        private Tilemap Tiles => GetComponent<Tilemap>();
+
+        public override Bounds bounds
+        {
+            get
+            {
+                BoundsInt cells = Tiles.cellBounds;
+                Vector3 size = cells.size;
+                return new Bounds(transform.position + cells.position + size * 0.5f, size);
+            }
+        }
+
+        internal override bool OverlapsCircle(Vector2 point, float radius)
+        {
+            Vector3 origin = transform.position;
+
+            for (int x = Mathf.FloorToInt(point.x - radius - origin.x); x <= Mathf.FloorToInt(point.x + radius - origin.x); x++)
+            {
+                for (int y = Mathf.FloorToInt(point.y - radius - origin.y); y <= Mathf.FloorToInt(point.y + radius - origin.y); y++)
+                {
+                    Bounds cell = new Bounds(origin + new Vector3(x + 0.5f, y + 0.5f, 0f), Vector3.one);
+
+                    if (Tiles.HasTile(new Vector3Int(x, y, 0)) && Physics2D.BoxTouchesCircle(cell, point, radius))
+                        return true;
+                }
+            }
+
+            return false;
         }
     }
 }

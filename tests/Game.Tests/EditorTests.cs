@@ -273,6 +273,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACustomLevelsBlocksAreGroundItsEnemiesTurnAtTheirEndAndThePlayerWearsTheSkin()
+        {
+            StartEditor();
+            foreach (float x in new[] { 0.5f, 1.5f, 3.5f, 4.5f })
+                Place(KeyCode.Alpha1, x, 0.5f);
+            Place(KeyCode.Alpha4, 3.5f, 1.5f);
+            Place(KeyCode.Alpha6, 0.5f, 1.5f);
+            SkinStorage.SetSelectedSkin(Assets.Skins.GetSkinById("red"));
+            Editor.PlaySinglePlayer();
+            Engine.Step(2);
+            Assert.Equal("red", Get<UniversalSkinApplier>("Player").CurrentSkinId);
+
+            Rigidbody2D body = Get<Rigidbody2D>("Player");
+            Press(KeyCode.UpArrow);
+            Assert.Equal(12f, body.linearVelocity.y);
+            body.linearVelocity = Vector2.zero;
+            body.transform.position = new Vector3(2.5f, 1.5f, 0f);
+            Press(KeyCode.UpArrow);
+            Assert.Equal(0f, body.linearVelocity.y);
+
+            GameObject enemy = Built("SingleEnemy");
+            Assert.Equal(-2f, enemy.GetComponent<Rigidbody2D>().linearVelocity.x);
+            enemy.transform.position = new Vector3(3.2f, 1.5f, 0f);
+            Engine.Step();
+            Assert.Equal(2f, enemy.GetComponent<Rigidbody2D>().linearVelocity.x);
+        }
+
+        [Fact]
         public void BuildSpawnOnlyGivesJustTheSpawnMarkerAtTheOriginForNoLevel()
         {
             Start(Scenes.CustomSingleLevel);
