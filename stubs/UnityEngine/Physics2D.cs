@@ -1,7 +1,7 @@
 // Stand-in of Unity's 2D physics, plain: bodies hold their velocity and move nothing by themselves,
 // colliders have bounds, OverlapCircle tests those bounds (a tilemap's collider, each of its
-// tiles), and contacts are delivered by the host
-// with SendMessage and a Collision2D made from the other collider.
+// tiles), and contacts are delivered by the host with SendMessage and a Collision2D made from the
+// other collider.
 using System;
 
 namespace UnityEngine
