@@ -97,6 +97,7 @@ namespace UnityEngine.Tilemaps
 
         internal override bool OverlapsCircle(Vector2 point, float radius)
         {
+            Tilemap tiles = Tiles;
             Vector3 origin = transform.position;
 
             for (int x = Mathf.FloorToInt(point.x - radius - origin.x); x <= Mathf.FloorToInt(point.x + radius - origin.x); x++)
@@ -105,7 +106,7 @@ namespace UnityEngine.Tilemaps
                 {
                     Bounds cell = new Bounds(origin + new Vector3(x + 0.5f, y + 0.5f, 0f), Vector3.one);
 
-                    if (Tiles.HasTile(new Vector3Int(x, y, 0)) && Physics2D.BoxTouchesCircle(cell, point, radius))
+                    if (tiles.HasTile(new Vector3Int(x, y, 0)) && Physics2D.BoxTouchesCircle(cell, point, radius))
                         return true;
                 }
             }
