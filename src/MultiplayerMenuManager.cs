@@ -554,7 +554,16 @@ public class MultiplayerMenuManager : MonoBehaviour
 
             if (joinedLobby != null)
             {
-                await RemoveCurrentPlayerFromLobby(joinedLobby.Id);
+                // A lobby that the host already deleted must not keep this client connected.
+                try
+                {
+                    await RemoveCurrentPlayerFromLobby(joinedLobby.Id);
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogWarning("Nie udało się opuścić lobby: " + e.Message);
+                }
+
                 joinedLobby = null;
             }
 

@@ -45,9 +45,11 @@ public class NetworkLevelGameManager : NetworkBehaviour
     {
         Time.timeScale = 1f;
 
+        // OnNetworkSpawn can run first for a scene object, so a level that already finished keeps
+        // its panel.
         if (finishPanel != null)
         {
-            finishPanel.SetActive(false);
+            finishPanel.SetActive(levelFinished.Value);
         }
     }
 

@@ -162,7 +162,8 @@ namespace Game.Tests
         [Fact]
         public void Job19_LeavingStopsTheHeartbeatDeletesTheLobbyAndShutsTheNetworkDown()
         {
-            Host(2);
+            // Room for the two joins below.
+            Host(3);
             Lobby lobby = HostedLobby;
             NetworkObject player = Network.ConnectedClientsList[0].PlayerObject;
             Multiplayer.LeaveMultiplayer();
@@ -179,6 +180,15 @@ namespace Game.Tests
             Multiplayer.LeaveMultiplayer();
             Assert.Empty(JoinedLobbies);
             Assert.Empty(other.Players);
+
+            // The host deleted the lobby before this client left: the client still disconnects.
+            Lobby deleted = LobbyService.Instance.CreateLobbyAsync("Usunięty", 2, new CreateLobbyOptions { Data = lobby.Data }).Result;
+            LobbyService.Instance.RemovePlayerAsync(deleted.Id, deleted.HostId);
+            Join(deleted.LobbyCode);
+            LobbyService.Instance.DeleteLobbyAsync(deleted.Id);
+            Multiplayer.LeaveMultiplayer();
+            Assert.Equal("Rozłączono multiplayer.", Status);
+            Assert.False(Network.IsListening);
         }
     }
 }
