@@ -182,10 +182,8 @@ namespace Game.Tests
             Assert.Empty(other.Players);
 
             // The host deleted the lobby before this client left: the client still disconnects.
-            Lobby deleted = LobbyService.Instance.CreateLobbyAsync("Usunięty", 2, new CreateLobbyOptions { Data = lobby.Data }).Result;
-            LobbyService.Instance.RemovePlayerAsync(deleted.Id, deleted.HostId);
-            Join(deleted.LobbyCode);
-            LobbyService.Instance.DeleteLobbyAsync(deleted.Id);
+            Join(other.LobbyCode);
+            LobbyService.Instance.DeleteLobbyAsync(other.Id);
             Multiplayer.LeaveMultiplayer();
             Assert.Equal("Rozłączono multiplayer.", Status);
             Assert.False(Network.IsListening);
